@@ -1,5 +1,19 @@
+using System;
+using System.IO;
+
 namespace UpdaterServiceUtility.Models
 {
+    /// <summary>
+    /// Constant values.
+    /// </summary>
+    public static class Constants
+    {
+        /// <summary>
+        /// Full path of userinit.exe in the Windows system folder.
+        /// </summary>
+        public static string UserInitExePath => Path.Combine(Environment.SystemDirectory, "userinit.exe");
+    }
+
     /// <summary>
     /// Members carry implicit values 0 to 5 in declared order, OpenWorkspace 0 through SignOut 5.
     /// Inserting or reordering changes the number of every later member.
