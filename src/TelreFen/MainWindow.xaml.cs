@@ -42,12 +42,12 @@ namespace TelreFen
             {
                 // Per-user folder under local application data; CreateDirectory creates every
                 // missing level, Obrotro and Receiver alike.
-                String logDir = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Obrotro", "Receiver");
+                String logDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotro", "Receiver");
                 if (!Directory.Exists(logDir))
                 {
                     Directory.CreateDirectory(logDir);
                 }
-                string logFileName = Path.Combine(logDir, $"TelreFen.log");
+                string logFileName = Path.Combine(logDir, "TelreFen.log");
 
                 // Set before Configure so that a file path or layout in the log4net configuration
                 // that names this property resolves to this file.
