@@ -127,7 +127,7 @@ namespace TelreFen
                     // type gets none.
                     SendDisconnectMessage(writer);
                 }
-                else if (namedPipeMessage!.MessageType.Equals(MessageType.Error))
+                else if (namedPipeMessage.MessageType.Equals(MessageType.Error))
                 {
                     exitCode = (uint)InstallationExitCodes.Failure;
                 }
